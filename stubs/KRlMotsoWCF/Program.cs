@@ -98,11 +98,6 @@ namespace KRlMotsoWCF
             return filas;
         }
 
-        static object[] Valores(object Params)
-        {
-            return Params as object[] ?? new object[] { Params };
-        }
-
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             VerificaSesion();
@@ -164,8 +159,7 @@ namespace KRlMotsoWCF
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
-            object Vacio = null;
-            object[] columnas = (object[])AS_GetParams(ProviderName, ref Vacio);
+            object[] columnas = (object[])AS_GetParams(ProviderName, ref OwnerData);
             List<object> filas = Consultar("SELECT * FROM " + ProviderName + " WHERE " + columnas[0] + " = @p1", new object[] { Row }, 1, out columnas);
             return filas.Count == 0 ? null : filas[0];
         }
@@ -173,7 +167,7 @@ namespace KRlMotsoWCF
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
         {
             VerificaSesion();
-            Ejecutar(CommandText, Valores(Params));
+            Ejecutar(CommandText, Params as object[] ?? new object[] { Params });
         }
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
@@ -272,6 +266,7 @@ namespace KRlMotsoWCF
     /// Mono 6.8's fault replies carry no RelatesTo header and an empty fault code, so a .NET client
     /// gets "The server did not provide a meaningful reply". This handler builds the fault itself,
     /// so any exception in an operation reaches the client as a FaultException with its message.
+    /// There is no OperationContext when the reply itself could not be written.
     /// </summary>
     class ManejadorDeErrores : IErrorHandler, IServiceBehavior
     {
