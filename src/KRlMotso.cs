@@ -42,9 +42,9 @@ namespace KRlMotsoBD
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         /// <summary>
-        /// Forwards an update batch. On a communication or timeout failure it reconnects, logs in
-        /// again and retries once. A second failure in the retry is not caught here and reaches COM
-        /// unwrapped.
+        /// Forwards an update batch. On a communication failure it reconnects, logs in again and
+        /// retries once. A second failure in the retry is not caught here and reaches COM unwrapped.
+        /// A timeout is not retried, since the server may already have applied the batch.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -72,9 +72,7 @@ namespace KRlMotsoBD
             }
             catch (TimeoutException ex)
             {
-                InicializaServer();
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return result == null ? DBNull.Value : result;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -297,7 +295,7 @@ namespace KRlMotsoBD
 
         /// <summary>
         /// Rebuilds the channel and replays the stored login. A login result of 1 counts as failure
-        /// and raises the server's error text. This method is called from inside catch blocks, so
+        /// and raises its error text. This method is called from inside catch blocks, so
         /// its exceptions replace the original one.
         /// </summary>
         private void InicializaServer()
@@ -317,6 +315,10 @@ namespace KRlMotsoBD
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             ServiceWrapper<IKRlMotsoWCF> ws = new ServiceWrapper<IKRlMotsoWCF>(valueA, valueB);
             com = ws.Channel;
         }
@@ -367,13 +369,13 @@ namespace KRlMotsoBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -605,12 +607,7 @@ namespace KRlMotsoBD
             }
             catch (TimeoutException ex)
             {
-                InicializaServer();
-                object[] arrParamIn = (object[])pDataIN;
-                object[] arrParamOut;
-                int result = com.EjecutarSQL(arrParamIn, out arrParamOut, out pStError);
-                pDataOUT = arrParamOut;
-                return result;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

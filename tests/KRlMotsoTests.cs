@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using Xunit;
@@ -37,17 +38,17 @@ namespace KRlMotsoBD.Tests
             }
         }
 
-        KRlMotso Nuevo()
+        KRlMotso Nuevo(ServidorFixture en = null)
         {
             KRlMotso motso = new KRlMotso();
             conexiones.Add(motso);
-            motso.Set_Appserver("localhost:" + servidor.Puerto, "KRlMotsoWCF");
+            motso.Set_Appserver("localhost:" + (en ?? servidor).Puerto, "KRlMotsoWCF");
             return motso;
         }
 
-        KRlMotso Conectar()
+        KRlMotso Conectar(ServidorFixture en = null)
         {
-            KRlMotso motso = Nuevo();
+            KRlMotso motso = Nuevo(en);
             object dataOut;
             string error;
             Assert.Equal(0, motso.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
@@ -60,6 +61,15 @@ namespace KRlMotsoBD.Tests
             string error;
             Assert.Equal(0, motso.EjecutarSQL(sentencia, out dataOut, out error));
             return (object[])dataOut;
+        }
+
+        /// <summary>
+        /// motso, whose calls now time out after half a second.
+        /// </summary>
+        static KRlMotso Apurado(KRlMotso motso)
+        {
+            ((IContextChannel)typeof(KRlMotso).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(motso)).OperationTimeout = TimeSpan.FromMilliseconds(500);
+            return motso;
         }
 
         /// <summary>
@@ -197,6 +207,29 @@ namespace KRlMotsoBD.Tests
             string error;
             Assert.Equal(1, motso.EjecutarSQL(new object[] { "SELEC 1" }, out dataOut, out error));
             Assert.Contains("syntax error", error);
+        }
+
+        [Fact]
+        public void Un_tiempo_agotado_no_repite_EjecutarSQL_ni_AS_ApplyUpdates()
+        {
+            // A server of its own, which after a dropped connection is slow to take new ones.
+            using (ServidorFixture propio = new ServidorFixture())
+            {
+                KRlMotso consulta = Conectar(propio), sentencia = Conectar(propio), cambios = Conectar(propio);
+                Sql(consulta, "CREATE TABLE diez (n INTEGER)");
+                Sql(consulta, "INSERT INTO diez VALUES (0), (1), (2), (3), (4), (5), (6), (7), (8), (9)");
+                Sql(consulta, "CREATE TABLE lenta (n INTEGER)");
+                // Each insert takes a second or more: the answer comes after the timeout.
+                Sql(consulta, "CREATE TRIGGER lenta AFTER INSERT ON lenta BEGIN SELECT count(*) FROM diez a, diez b, diez c, diez d, diez e, diez f, diez g, diez h; END");
+                object dataOut;
+                string error;
+                COMException ex = Assert.Throws<COMException>(() => Apurado(sentencia).EjecutarSQL(new object[] { "INSERT INTO lenta VALUES (1)" }, out dataOut, out error));
+                Assert.Contains("inactividad", ex.Message);
+                int errorCount;
+                ex = Assert.Throws<COMException>(() => Apurado(cambios).AS_ApplyUpdates("lenta", new object[] { new object[] { 2 } }, 0, out errorCount, ref ownerData));
+                Assert.Contains("inactividad", ex.Message);
+                Assert.Equal(new object[] { 2 }, Sql(consulta, "UPDATE lenta SET n = n"));
+            }
         }
 
         [Fact]
