@@ -8,7 +8,7 @@ namespace KRlMotsoBD
     [Guid("4A6321C8-4EBB-4C3C-9272-F0B508DD336B")]
     public interface IRemoteBridge
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string servicio);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -32,8 +32,8 @@ namespace KRlMotsoBD
         /// Connection arguments kept so InicializaServer can rebuild the channel with the same
         /// values given to Set_Appserver.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_servicio;
 
         /// <summary>
         /// Inactivity message appended to the exception type name when a call fails from a dropped
@@ -300,7 +300,7 @@ namespace KRlMotsoBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -310,16 +310,16 @@ namespace KRlMotsoBD
         /// <summary>
         /// Crea la variable com para el uso del webservice
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string servicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_servicio = servicio;
 
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            ServiceWrapper<IKRlMotsoWCF> ws = new ServiceWrapper<IKRlMotsoWCF>(valueA, valueB);
+            ServiceWrapper<IKRlMotsoWCF> ws = new ServiceWrapper<IKRlMotsoWCF>(servidor, servicio);
             com = ws.Channel;
         }
 
