@@ -355,11 +355,11 @@ namespace KRlMotsoBD
             try
             {
                 g_data_in = p_data_in;
-                object[] a = (object[])p_data_in;
-                object[] b;
-                int c = com.ProgramLogin(a, out b, out p_txtError);
-                p_data_out = b;
-                return c;
+                object[] arrParamIn = (object[])p_data_in;
+                object[] arrParamOut;
+                int result = com.ProgramLogin(arrParamIn, out arrParamOut, out p_txtError);
+                p_data_out = arrParamOut;
+                return result;
             }
             catch (FaultException ex)
             {
