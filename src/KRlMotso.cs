@@ -102,7 +102,7 @@ namespace KRlMotsoBD
             object[] arrParams;
             // The service expects object[]. A single value is wrapped, for example 5 becomes { 5
             // }.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 arrParams = (object[])Params;
             }
@@ -151,7 +151,7 @@ namespace KRlMotsoBD
         public object AS_DataRequest(string ProviderName, object Data)
         {
             object[] arrData;
-            if (Data is DBNull == false)
+            if (!(Data is DBNull))
             {
                 arrData = (object[])Data;
             }
@@ -319,8 +319,7 @@ namespace KRlMotsoBD
             {
                 ((IClientChannel)com).Abort();
             }
-            ServiceWrapper<IKRlMotsoWCF> ws = new ServiceWrapper<IKRlMotsoWCF>(servidor, servicio);
-            com = ws.Channel;
+            com = new ServiceWrapper<IKRlMotsoWCF>(servidor, servicio).Channel;
         }
 
 
@@ -529,8 +528,7 @@ namespace KRlMotsoBD
             try
             {
                 object[] arrParamIn = (object[])pDataIN;
-                int result = com.GenerarRMT(arrParamIn);
-                return result;
+                return com.GenerarRMT(arrParamIn);
             }
             catch (FaultException ex)
             {
